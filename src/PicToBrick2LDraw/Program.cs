@@ -26,10 +26,11 @@ namespace PicToBrick2LDraw
         {
             Console.WriteLine("Usage:");
             Console.WriteLine();
-            Console.WriteLine("PicToBrick2LDraw.exe inputFile [-top|-side]");
+            Console.WriteLine("PicToBrick2LDraw.exe inputFile [-top|-side] [-center]");
             Console.WriteLine();
             Console.WriteLine("-top : The content of the inputFile is 'LEGO in top view'.");
             Console.WriteLine("-side : The content of the inputFile is 'LEGO in side view'. This is default.");
+            Console.WriteLine("-center : The middle of the mosaic lies at the LDraw origin.");
         }
 
         /// <summary>
@@ -266,6 +267,14 @@ namespace PicToBrick2LDraw
                 int offsetX = 0, offsetY = 0, offsetZ = 0;
                 log.InfoFormat("Load XML-File {0}.", inputFile); 
                 XElement path = XElement.Load(args[0]);
+                if (center)
+                {
+                    int rows = path.Elements("row").Count();
+                    offsetX = -10 * path.Elements("row").Select(row => row.Elements("unit").Count()).DefaultIfEmpty().Max();
+                    offsetY = legoTopView ? 0 : 4 * rows - 8;
+                    offsetZ = legoTopView ? 20 - 10 * rows : 0;
+                }
+                int startX = offsetX;
                 log.InfoFormat("Create LDraw-File {0}.", Path.Combine(Path.GetDirectoryName(inputFile),
                                                 path.Attribute("name").Value + ".ldr"));
                 StreamWriter sw = new StreamWriter(Path.Combine(Path.GetDirectoryName(inputFile),
@@ -290,7 +299,7 @@ namespace PicToBrick2LDraw
 
                     foreach (XElement row in path.Elements("row").Reverse())
                     {
-                        offsetX = 0;
+                        offsetX = startX;
                         foreach (XElement unit in row.Elements("unit"))
                         {
                             if (!unit.IsEmpty)
@@ -331,7 +340,7 @@ namespace PicToBrick2LDraw
                     // Reversed to start from Bottom
                     foreach (XElement row in path.Elements("row").Reverse())
                     {
-                        offsetX = 0;
+                        offsetX = startX;
                         foreach (XElement unit in row.Elements("unit"))
                         {
                             if (!unit.IsEmpty)
