@@ -243,8 +243,8 @@ namespace PicToBrick2LDraw
                 partTopDict.Add("Plate_6x2_(3795)", topPlate6x2);
                 partTopDict.Add("Plate_2x6_(3795)", topPlate2x6);
                 
-                partTopDict.Add("Plate_8x2_(3024)", topPlate8x2);
-                partTopDict.Add("Plate_2x8_(3024)", topPlate2x8);
+                partTopDict.Add("Plate_8x2_(3034)", topPlate8x2);
+                partTopDict.Add("Plate_2x8_(3034)", topPlate2x8);
 
                 partTopDict.Add("Plate_4x4_(3031)", topPlate4x4);
                 partTopDict.Add("Plate_4x4_Corner_(2639)", topPlate4x4Corner);

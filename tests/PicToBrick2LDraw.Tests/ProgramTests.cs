@@ -87,6 +87,7 @@ namespace PicToBrick2LDraw.Tests
         public void TopViewStacksRowsInZ()
         {
             Run(Mosaic(
+                new[] { "Plate_8x2_(3034) 01_White" },
                 new[] { "Plate_1x2_(3023) 05_Red" },
                 new[] { "Plate_2x1_(3023) 11_Black", "" }), "-top");
 
@@ -94,6 +95,8 @@ namespace PicToBrick2LDraw.Tests
                 "1 0 20 0 -10 1 0 0 0 1 0 0 0 1 3023.dat",
                 "0 STEP",
                 "1 4 10 0 0 0 0 -1 0 1 0 1 0 0 3023.dat",
+                "0 STEP",
+                "1 15 80 0 20 1 0 0 0 1 0 0 0 1 3034.dat",
                 "0 STEP" }, Model());
         }
 
