@@ -266,26 +266,26 @@ namespace PicToBrick2LDraw
 
                 int offsetX = 0, offsetY = 0, offsetZ = 0;
                 log.InfoFormat("Load XML-File {0}.", inputFile); 
-                XElement path = XElement.Load(args[0]);
+                XElement project = XElement.Load(args[0]);
                 if (center)
                 {
-                    int rows = path.Elements("row").Count();
-                    offsetX = -10 * path.Elements("row").Select(row => row.Elements("unit").Count()).DefaultIfEmpty().Max();
+                    int rows = project.Elements("row").Count();
+                    offsetX = -10 * project.Elements("row").Select(row => row.Elements("unit").Count()).DefaultIfEmpty().Max();
                     offsetY = legoTopView ? 0 : 4 * rows - 8;
                     offsetZ = legoTopView ? 20 - 10 * rows : 0;
                 }
                 int startX = offsetX;
                 log.InfoFormat("Create LDraw-File {0}.", Path.Combine(Path.GetDirectoryName(inputFile),
-                                                path.Attribute("name").Value + ".ldr"));
+                                                project.Attribute("name").Value + ".ldr"));
                 StreamWriter sw = new StreamWriter(Path.Combine(Path.GetDirectoryName(inputFile),
-                                                path.Attribute("name").Value + ".ldr"));
+                                                project.Attribute("name").Value + ".ldr"));
 
                 // Create Header
                 DateTime created = DateTime.Now;
                 String creationDate = String.Format("{0:0000}-{1:00}-{2:00}", created.Year, created.Month, created.Day);
                 
-                sw.WriteLine("0 {0}", path.Attribute("name").Value);
-                sw.WriteLine("0 Name: {0}", path.Attribute("name").Value + ".dat");
+                sw.WriteLine("0 {0}", project.Attribute("name").Value);
+                sw.WriteLine("0 Name: {0}", project.Attribute("name").Value + ".dat");
                 sw.WriteLine("0 Author: <AuthorRealName> [<AuthorLDrawName>]");
                 sw.WriteLine("0 !LDRAW_ORG Unofficial_Model");
                 sw.WriteLine("0 !LICENSE Redistributable under CCAL version 2.0 : see CAreadme.txt");
@@ -297,7 +297,7 @@ namespace PicToBrick2LDraw
                 {
                     log.InfoFormat("Convert with 'LEGO in top view.'");
 
-                    foreach (XElement row in path.Elements("row").Reverse())
+                    foreach (XElement row in project.Elements("row").Reverse())
                     {
                         offsetX = startX;
                         foreach (XElement unit in row.Elements("unit"))
@@ -338,7 +338,7 @@ namespace PicToBrick2LDraw
                     log.InfoFormat("Convert with 'LEGO in side view.'");
 
                     // Reversed to start from Bottom
-                    foreach (XElement row in path.Elements("row").Reverse())
+                    foreach (XElement row in project.Elements("row").Reverse())
                     {
                         offsetX = startX;
                         foreach (XElement unit in row.Elements("unit"))
